@@ -1,0 +1,26 @@
+using System;
+using Xamarin.Forms;
+
+namespace SDF3Konfigurator.ViewModels
+{
+    public partial class ModemConfigViewModel : ConfigViewModel
+    {
+        public Command SaveCommand { get; set; }
+        public Command GoBackCommand { get; set; }
+
+        public string ModemTitle { get; set; }
+
+        public ModemConfigViewModel()
+        {
+            ModemTitle = "Ustawienia Modemu";
+
+            SaveCommand = new Command(async () => await Save());
+            GoBackCommand = new Command(async () => await GoBack());
+        }
+
+        private System.Threading.Tasks.Task GoBack()
+        {
+            return Application.Current.MainPage.Navigation.PopModalAsync();
+        }
+    }
+}

@@ -1,0 +1,125 @@
+using Acr.UserDialogs;
+using SDF3Konfigurator.ViewModels;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SDF3Konfigurator.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CommunicationConfigPage : ContentPage
+    {
+        private CommunicationConfigViewModel viewModel;
+        private ConfigurablePage configDefinition;
+        private bool isLoading = true;
+        public CommunicationConfigPage()
+        {
+            //Inicjalizacja
+            isLoading = true;
+            InitializeComponent();
+            BindingContext = viewModel = new CommunicationConfigViewModel();
+            configDefinition = new ConfigurablePage();
+            configDefinition.AddAssign(388, internet_iface);
+            configDefinition.AddAssign(389, network_monitor);
+            configDefinition.AddAssign(390, refresh_time);
+            configDefinition.AddAssign(391, ping_enable);
+            configDefinition.AddAssign(392, ping_address);
+            configDefinition.AddAssign(419, mqtt_enable);
+            configDefinition.AddAssign(393, proxy_active);
+            configDefinition.AddAssign(394, proxy_url);
+            configDefinition.AddAssign(395, proxy_port);
+            configDefinition.AddAssign(396, proxy_options);
+            configDefinition.AddAssign(397, proxy_user);
+            configDefinition.AddAssign(398, proxy_pass);
+            viewModel.LoadItemsCommand.Execute(null);
+            internet_iface.SelectedIndex = 0;
+            AdwancedStack.IsVisible = false;
+
+
+        }
+
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+
+            while (!viewModel.Loaded)
+            {
+                await Task.Delay(100);
+            }
+            configDefinition.LoadFormAssign(viewModel);
+            isLoading = false;
+        }
+
+  
+
+        private void BtnSave_Clicked(object sender, EventArgs e)
+        {
+            configDefinition.SaveAssign(viewModel, viewModel.ConfigDataStore);
+            Plugin.Toast.CrossToastPopUp.Current.ShowToastMessage("Zapisano ustawienia!", Plugin.Toast.Abstractions.ToastLength.Short);
+        }
+
+        private void ButtonAdvanced_Clicked(object sender, EventArgs e)
+        {
+            AdwancedStack.IsVisible = !AdwancedStack.IsVisible;
+        }
+
+        private void Internet_iface_SelectedIndexChanged(object sender, EventArgs e)
+        {
+
+        }
+
+
+        private void Network_monitor_Toggled(object sender, ToggledEventArgs e)
+        {
+            if (!isLoading)
+            {
+                configDefinition.SaveAssign(viewModel, viewModel.ConfigDataStore);
+            }
+        }
+
+        private void Ping_enable_Toggled(object sender, ToggledEventArgs e)
+        {
+            if (!isLoading)
+            {
+                configDefinition.SaveAssign(viewModel, viewModel.ConfigDataStore);
+            }
+        }
+
+        private void MQTT_enable_Toggled(object sender, ToggledEventArgs e)
+        {
+            if (!isLoading)
+            {
+                configDefinition.SaveAssign(viewModel, viewModel.ConfigDataStore);
+            }
+        }
+
+        private async void Proxy_active_Toggled(object sender, ToggledEventArgs e)
+        {
+
+            if (e.Value)
+            {
+                Switch switchbt = (Switch)sender;
+                PromptResult i = await Acr.UserDialogs.UserDialogs.Instance.PromptAsync("Do włączenia aktywności proxy niezbędne jest hasło:", "Hasło", "Ok", "Anuluj");
+                if (i.Ok)
+                {
+                    if (i.Text != "<PROXY_PASSWORD>")
+                    {
+                        switchbt.IsToggled = false;
+                        Plugin.Toast.CrossToastPopUp.Current.ShowToastMessage("Niepoprawne hasło", Plugin.Toast.Abstractions.ToastLength.Short);
+                        return;
+                    }
+                }
+                else
+                {
+                    switchbt.IsToggled = false;
+                    return;
+                }
+            }
+            if (!isLoading)
+            {
+                configDefinition.SaveAssign(viewModel, viewModel.ConfigDataStore);
+            }
+        }
+    }
+}
