@@ -22,7 +22,7 @@ namespace SDF3Konfigurator.ViewModels
                 try
                 {
                     string downloadFolder = System.IO.Path.GetTempPath();
-                    string url = "https://updates.example/upd_storage/";
+                    string url = ApiClient.storageUrl;
                     string versionFile = "banner_sdf3.png";
 
                     List<string> updateInfo = new List<string>();
@@ -54,7 +54,7 @@ namespace SDF3Konfigurator.ViewModels
                 {
                     string downloadFolder = System.IO.Path.GetTempPath();
                      
-                    string url = "https://updates.example/upd_storage/";
+                    string url = ApiClient.storageUrl;
                     string versionFile = "update_sdf3.txt";
 
                     List<string> updateInfo = new List<string>();
@@ -72,7 +72,7 @@ namespace SDF3Konfigurator.ViewModels
                         bool answer = await Application.Current.MainPage.DisplayAlert("Sprawdzanie aktualizacji", "Wykryto nowszą wersję, pobrać?", "Tak", "Nie");
                         if (answer)
                         {
-                            Device.OpenUri(new Uri("https://updates.example/upd_storage/SDF3Konfigurator.apk"));
+                            Device.OpenUri(new Uri(ApiClient.storageUrl + "SDF3Konfigurator.apk"));
                         }   
                     }
                     else {
@@ -89,7 +89,7 @@ namespace SDF3Konfigurator.ViewModels
 
             DownloadAppCommand = new Command(new System.Action(() =>
             {
-                Device.OpenUri(new Uri("https://updates.example/upd_storage/ConnectionTest.apk"));
+                Device.OpenUri(new Uri(ApiClient.storageUrl + "ConnectionTest.apk"));
             }
                 ));
 

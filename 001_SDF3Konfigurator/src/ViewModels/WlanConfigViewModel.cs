@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using SDF3Konfigurator.Models;
 using SDF3Konfigurator.Views;
 using SDF3Konfigurator.Services;
+using SDF3Konfigurator.Utilities;
 using Plugin.Toast;
 
 namespace SDF3Konfigurator.ViewModels

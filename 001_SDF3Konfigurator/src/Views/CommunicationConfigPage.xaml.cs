@@ -97,7 +97,7 @@ namespace SDF3Konfigurator.Views
         private async void Proxy_active_Toggled(object sender, ToggledEventArgs e)
         {
 
-            if (e.Value)
+            if (e.Value && !isLoading)
             {
                 Switch switchbt = (Switch)sender;
                 PromptResult i = await Acr.UserDialogs.UserDialogs.Instance.PromptAsync("Do włączenia aktywności proxy niezbędne jest hasło:", "Hasło", "Ok", "Anuluj");

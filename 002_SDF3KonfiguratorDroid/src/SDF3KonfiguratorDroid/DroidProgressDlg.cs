@@ -13,7 +13,6 @@ using Acr.UserDialogs;
 
 using AndroidHUD;
 
-using IProgress = SDF3Konfigurator.Models.IProgress;
 
 namespace SDF3Konfigurator.Droid
 {

@@ -12,7 +12,6 @@ using Android.OS;
 using Android.Locations;
 using Xamarin.Forms;
 using System.Threading;
-using IProgress = SDF3Konfigurator.Models.IProgress;
 using Android.Graphics;
 using Android.Views;
 using Android.Graphics.Drawables;

@@ -21,7 +21,7 @@ namespace SDF3Konfigurator.Views
             try
             {
                 string downloadFolder = System.IO.Path.GetTempPath();
-                string url = "https://updates.example/upd_storage/";
+                string url = ApiClient.storageUrl;
                 string versionFile = "banner_sdf3.png";
 
                 webdata.downloadFromWeb(url, versionFile, downloadFolder);

@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using SDF3Konfigurator.Models;
 using SDF3Konfigurator.Views;
 using SDF3Konfigurator.Services;
-using SDF3Konfigurator.Protocol;
 using Plugin.Toast;
 
 namespace SDF3Konfigurator.ViewModels

@@ -949,6 +949,13 @@ namespace SDF3Konfigurator.ViewModels
             return;
         }
 
+        public async Task Save()
+        {
+            foreach (ConfigItemGroup group in Items)
+                foreach (ConfigItem item in group)
+                    await ConfigDataStore.UpdateItemAsync(item);
+        }
+
         public SDF3Konfigurator.Models.ConfigItem GetItemByTypeID(int id)
         {
             foreach(ConfigItemGroup itemsGroup in Items)

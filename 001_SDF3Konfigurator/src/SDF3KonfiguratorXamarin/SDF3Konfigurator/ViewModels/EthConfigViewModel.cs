@@ -1,4 +1,3 @@
-using SDF3Konfigurator.Parsers;
 using System;
 using Xamarin.Forms;
 

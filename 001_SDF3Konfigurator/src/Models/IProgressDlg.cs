@@ -1,0 +1,9 @@
+namespace SDF3Konfigurator.Models
+{
+    public interface IProgressDlg
+    {
+        void ShowDlg();
+        void SetProgressData(int value, string title);
+        void HideDlg();
+    }
+}

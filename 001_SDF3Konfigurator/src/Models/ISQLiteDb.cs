@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace SDF3Konfigurator.Models
+{
+    public interface ISQLiteDb
+    {
+        SQLiteAsyncConnection GetConnection();
+    }
+}

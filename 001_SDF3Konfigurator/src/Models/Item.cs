@@ -1,0 +1,10 @@
+namespace SDF3Konfigurator.Models
+{
+    public class Item
+    {
+        public string Id { get; set; }
+        public string Text { get; set; }
+        public string Description { get; set; }
+        public string ImageName { get; set; }
+    }
+}

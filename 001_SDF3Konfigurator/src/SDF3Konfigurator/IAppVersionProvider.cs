@@ -1,0 +1,7 @@
+namespace SDF3Konfigurator
+{
+    public interface IAppVersionProvider
+    {
+        string AppVersion { get; }
+    }
+}
