@@ -50,6 +50,15 @@ namespace Xamarin.Forms
             foreach (var p in come) p.SendAppearing();
         }
 
+        // The app is closed (its activity ends): the shown pages disappear, then it sleeps.
+        internal void Stop()
+        {
+            foreach (var p in Enumerable.Reverse(shown)) p.SendDisappearing();
+            shown.Clear();
+            Loaded = false;
+            OnSleep();
+        }
+
         internal static void Changed() => Current?.Refresh();
     }
 

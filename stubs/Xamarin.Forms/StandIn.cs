@@ -164,10 +164,11 @@ namespace Xamarin.Forms.StandIn
     {
         static Application App => Application.Current ?? throw new InvalidOperationException("No application");
 
-        // Forgets the previous app (before another boots in the same process): the application, MessagingCenter's
-        // subscriptions, DependencyService's registrations and instances.
+        // Closes and forgets the previous app (before another boots in the same process): the application (its shown
+        // pages disappear), MessagingCenter's subscriptions, DependencyService's registrations and instances.
         public static void Reset() => MainThread.Run(() =>
         {
+            Application.Current?.Stop();
             Application.Current = null;
             MessagingCenter.Clear();
             DependencyService.Clear();
