@@ -33,7 +33,6 @@ namespace SDF3Konfigurator.Host
             probe.Start();
             Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
             probe.Stop();
-            Directory.CreateDirectory(dataDir);
             listener.Prefixes.Add(Url);
             listener.Start();
             Task.Run(async () =>

@@ -21,8 +21,8 @@ namespace SDF3Konfigurator.Host
         public bool InReach { get; set; }
         /// <summary>The stored configuration, group/name → value, in the order stored; empty when new.</summary>
         public Dictionary<(string Group, string Name), string> Config { get; } = new Dictionary<(string, string), string>();
-        /// <summary>The fiscal module: tax rates A–G (hundredths of a percent; 10000 exempt, 10100 unused), unique number, date.</summary>
-        public string[] Fiscal { get; set; } = { "10100", "10100", "10100", "10100", "10100", "10100", "10100", "", "" };
+        /// <summary>The fiscal module (HostOptions.Fiscal): tax rates A–G, unique number, date.</summary>
+        public string[] Fiscal { get; set; }
         public bool Linked { get; private set; }
         public bool Logging { get; private set; }
         public bool ServiceMode { get; private set; }

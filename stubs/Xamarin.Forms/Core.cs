@@ -256,24 +256,18 @@ namespace Xamarin.Forms
         public Type Implementor { get; }
     }
 
-    // Get<T>: one instance per type, from Register or [assembly: Dependency] in the loaded assemblies; null when none.
+    // Get<T>: one instance per type, from RegisterSingleton or [assembly: Dependency] in the loaded assemblies; null when none.
     public static class DependencyService
     {
         static readonly List<Type> types = new List<Type>();
-        static readonly Dictionary<Type, Type> map = new Dictionary<Type, Type>();
         static readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
         static readonly HashSet<Assembly> scanned = new HashSet<Assembly>();
 
-        public static void Register<T>() where T : class { lock (types) types.Add(typeof(T)); }
-        public static void Register<T, TImpl>() where T : class where TImpl : class, T
-        {
-            lock (types) { map[typeof(T)] = typeof(TImpl); instances.Remove(typeof(T)); }
-        }
         public static void RegisterSingleton<T>(T instance) where T : class { lock (types) instances[typeof(T)] = instance; }
 
         internal static void Clear()
         {
-            lock (types) { types.Clear(); map.Clear(); instances.Clear(); scanned.Clear(); }
+            lock (types) { types.Clear(); instances.Clear(); scanned.Clear(); }
         }
 
         public static T Get<T>() where T : class
@@ -284,7 +278,7 @@ namespace Xamarin.Forms
                 foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
                     if (scanned.Add(a) && !a.IsDynamic)
                         foreach (var d in a.GetCustomAttributes<DependencyAttribute>()) types.Add(d.Implementor);
-                var impl = map.TryGetValue(typeof(T), out var m) ? m : types.FirstOrDefault(t => typeof(T).IsAssignableFrom(t));
+                var impl = types.FirstOrDefault(t => typeof(T).IsAssignableFrom(t));
                 if (impl == null) return null;
                 var inst = instances.Values.FirstOrDefault(i => i.GetType() == impl) ?? Activator.CreateInstance(impl, true);
                 instances[typeof(T)] = inst;
@@ -354,8 +348,6 @@ namespace Xamarin.Forms
             Raise(Key(message, typeof(TSender), typeof(TArgs)), sender, sender, args);
         public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class =>
             Remove(subscriber, Key(message, typeof(TSender), null));
-        public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class =>
-            Remove(subscriber, Key(message, typeof(TSender), typeof(TArgs)));
     }
 
     public static class Device
@@ -364,19 +356,6 @@ namespace Xamarin.Forms
         public static string RuntimePlatform { get; set; } = "Android";
 
         public static void BeginInvokeOnMainThread(Action action) => MainThread.Post(action);
-
-        public static Task InvokeOnMainThreadAsync(Action action) => InvokeOnMainThreadAsync(() => { action(); return Task.CompletedTask; });
-
-        public static Task InvokeOnMainThreadAsync(Func<Task> action)
-        {
-            var done = new TaskCompletionSource<object>();
-            MainThread.Post(async () =>
-            {
-                try { await action(); done.SetResult(null); }
-                catch (Exception e) { done.SetException(e); }
-            });
-            return done.Task;
-        }
 
         // The callback runs on the main thread every interval while it returns true.
         public static void StartTimer(TimeSpan interval, Func<bool> callback) =>

@@ -81,13 +81,6 @@ namespace Xamarin.Forms.StandIn
         }
 
         // Runs action on the main thread, waits for its synchronous part, and returns its task.
-        public static Task Run(Func<Task> action)
-        {
-            Task t = null;
-            Run(() => { t = action(); });
-            return t;
-        }
-
         public static T Get<T>(Func<T> func)
         {
             T r = default;
@@ -179,7 +172,7 @@ namespace Xamarin.Forms.StandIn
 
         // The top modal page, else MainPage drilled down (MasterDetailPage: Master when presented, else Detail;
         // NavigationPage: CurrentPage).
-        public static Page Visible => MainThread.Get(() => Leaf(App.Modals.LastOrDefault() ?? App.MainPage));
+        public static Page Visible => MainThread.Get(() => Shown);
 
         static Page Leaf(Page p)
         {
@@ -191,7 +184,7 @@ namespace Xamarin.Forms.StandIn
 
         public static string Print() => MainThread.Get(() =>
         {
-            var page = Leaf(App.Modals.LastOrDefault() ?? App.MainPage);
+            var page = Shown;
             var sb = new StringBuilder();
             if (page == null) return "(no page)\n";
             sb.Append("== " + page.Title + " ==\n");
@@ -318,14 +311,13 @@ namespace Xamarin.Forms.StandIn
             p.SelectedIndex = i;
         });
 
-        // The hardware back button: an open menu closes, else the shown page handles it (OnBackButtonPressed),
-        // else it is popped. False when nothing handled it (the app would go to the background).
+        // The hardware back button: an open menu closes, else the top modal page or MainPage handles it
+        // (OnBackButtonPressed; a modal page pops itself). False when nothing handled it (the app would go to the background).
         public static bool Back() => MainThread.Get(() =>
         {
             var modal = App.Modals.LastOrDefault();
-            if (modal != null) { if (!modal.SendBackButtonPressed()) modal.Navigation.PopModalAsync(); return true; }
-            if (App.MainPage is MasterDetailPage m && m.IsPresented) { m.IsPresented = false; return true; }
-            return App.MainPage?.SendBackButtonPressed() == true;
+            if (modal == null && App.MainPage is MasterDetailPage m && m.IsPresented) { m.IsPresented = false; return true; }
+            return (modal ?? App.MainPage)?.SendBackButtonPressed() == true;
         });
 
         // The navigation bar's back arrow: pops the shown navigation page; on its root page (under a master menu) the
