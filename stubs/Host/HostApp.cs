@@ -56,7 +56,7 @@ namespace SDF3Konfigurator.Host
             App app = null;
             MainThread.Run(() => app = new App());
             Screen.Load(app);
-            MainThread.Settle(maxMs: options.SettleSeconds * 1000);
+            h.Settle();
             return h;
         }
 
@@ -103,8 +103,22 @@ namespace SDF3Konfigurator.Host
             {
                 output.WriteLine("! " + (e is InvalidOperationException || e is FormatException ? e.Message : e.ToString()));
             }
-            if (!Quit && !MainThread.Settle(maxMs: Options.SettleSeconds * 1000)) output.WriteLine($"(still busy after {Options.SettleSeconds} s)");
+            if (!Quit && !Settle()) output.WriteLine($"(still busy after {Options.SettleSeconds} s)");
             return output.Take();
+        }
+
+        // Settled: the main thread quiet and nothing queued for the thread pool, where the app's database work
+        // (its writes are not awaited) waits for a thread. False when SettleSeconds passed first.
+        bool Settle()
+        {
+            var until = DateTime.Now.AddSeconds(Options.SettleSeconds);
+            while (MainThread.Settle(maxMs: Options.SettleSeconds * 1000))
+            {
+                if (ThreadPool.PendingWorkItemCount == 0) return true;
+                if (DateTime.Now > until) return false;
+                Thread.Sleep(10);
+            }
+            return false;
         }
 
         // Passes everything on to the host's output (from any thread) and keeps a copy of what was written since the last Take.
