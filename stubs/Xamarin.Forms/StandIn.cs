@@ -227,6 +227,7 @@ namespace Xamarin.Forms.StandIn
                         + Off(e) + " choices: " + string.Join(" | ", (p.ItemsSource ?? new object[0]).Cast<object>().Select(p.Display));
                 case Button b: return Named(e, "button") + ": [" + b.Text + "]" + Off(e);
                 case ImageButton i: return Named(e, "imagebutton") + ": [" + i.Source + "]" + Off(e);
+                case Image i: return Named(e, "image") + ": " + i.Source;
                 case ActivityIndicator a: return a.IsRunning ? Named(e, "busy") : null;
                 case ListView l: return Named(e, "list") + ":" + (l.IsRefreshing ? " (refreshing)" : "");
                 default: return null;

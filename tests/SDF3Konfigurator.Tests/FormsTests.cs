@@ -48,12 +48,12 @@ namespace SDF3Konfigurator.Tests
         public void J9_EthernetValuesSavedByTheSwitchAtOnce_LeadingZerosDropped()
         {
             var p = Open("Konfiguracja sieci ETH");
-            p.Do("type address 192.168.002.020", "type netmask 255.255.000.000", "type gateway 10.0.0.1", "type firstDNS 9.9.9.9",
+            p.Do("type address 192.168.001.090", "type netmask 255.255.000.000", "type gateway 10.0.0.1", "type firstDNS 9.9.9.9",
                 "type secondDNS 8.8.4.4", "type thirdDNS 1.0.0.1", "toggle activeDHCP", "toggle active");
-            Assert.Equal("eth0 no 192.168.2.20 255.255.0.0 10.0.0.1 9.9.9.9 8.8.4.4 1.0.0.1 no",
+            Assert.Equal("eth0 no 192.168.1.90 255.255.0.0 10.0.0.1 9.9.9.9 8.8.4.4 1.0.0.1 no",
                 Values(p, "iface", "dhcp", "address", "netmask", "gateway", "dns1", "dns2", "dns3", "active"));
             p.Do("back", "tap Konfiguracja sieci ETH");
-            Assert.Contains("entry address: \"192.168.2.20\"", p.Screen);
+            Assert.Contains("entry address: \"192.168.1.90\"", p.Screen);
             Assert.Contains("switch activeDHCP: off", p.Screen);
         }
 
@@ -129,6 +129,10 @@ namespace SDF3Konfigurator.Tests
             Assert.Contains("picker pickpin: \"PIN 4 - Nieaktywny\" choices: PIN 0 - Aktywny", p.Screen);
             Assert.Equal("1 yes 500 no", Values(p, "mdb1_DeviceID", "mdb1_MonetaryFormat32Bit", "cdMdb1_4_FaceValue", "cdMdb1_4_Active"));
             Assert.True(p.User.Saw("toast: Błąd! Identyfikatory aktywnych MDB muszą być różne!"));
+
+            // Another pin, then another device: each loads its own values and keeps them.
+            p.Do("toggle cardactive", "pick pickpin 5", "pick pickmdb 2");
+            Assert.Equal("yes 200 no", Values(p, "cdMdb1_4_CoinType", "cdMdb1_5_FaceValue", "mdb2_MonetaryFormat32Bit"));
         }
 
         [Fact]

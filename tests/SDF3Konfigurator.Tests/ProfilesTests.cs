@@ -9,7 +9,8 @@ namespace SDF3Konfigurator.Tests
         public void J3_ProfilesAreAddedWithFullConfigurationDeletedOnConfirmationAndOpened()
         {
             var phone = new Phone();
-            phone.Do("tap SDF3-0001", "tap Dodaj");
+            phone.User.Will((string)null); // back from the import list first: its tag prompt cancelled
+            phone.Do("tap SDF3-0001", "tap Importuj", "up", "tap Dodaj");
             Assert.Contains("== Dodaj nowy profil ==", phone.Screen);
             Assert.Contains("entry profileName: \"Profil\"", phone.Screen);
             Assert.Contains(DateTime.Now.ToString("yyyy:MM:dd"), phone.Screen);

@@ -123,7 +123,7 @@ namespace SDF3Konfigurator.Views
         private async void Import_Clicked(object sender, EventArgs e)
         {
             await this.Navigation.PushAsync(new ImportProfilePage());
-            BindingContext = viewModel = new ProfilesViewModel();
+            viewModel.Items.Clear();
         }
     }
 }

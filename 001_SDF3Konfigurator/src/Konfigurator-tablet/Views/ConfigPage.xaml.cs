@@ -115,7 +115,7 @@ namespace SDF3Konfigurator.Views
                 }
                 else
                 {
-                    str.Append((char)data[i]);
+                    str.Append(Encoding.GetEncoding(1250).GetChars(data, i, 1));
                 }
             }
 

@@ -70,7 +70,7 @@ namespace SDF3Konfigurator.Views
                     {
                         try
                         {
-                            if (IPAddress.TryParse(e.Text, out IPAddress address) && e.Text.Split('.').Length == 4)
+                            if (Regex.IsMatch(e.Text, "^[0-9]+(\\.[0-9]+){3}$"))
                             {
                                 item.value1 = Regex.Replace(e.Text, "0*([0-9]+)", "${1}");
                             }

@@ -138,7 +138,7 @@ namespace SDF3Konfigurator.Views
                 }
                 else
                 {
-                    ActsData.Append((char)data[i]);
+                    ActsData.Append(Encoding.GetEncoding(1250).GetChars(data, i, 1));
                 }
             }
             acts.Add(ActsData.ToString());

@@ -141,6 +141,7 @@ namespace SDF3Konfigurator.Views
         private void Pickmdb_SelectedIndexChanged(object sender, EventArgs e)
         {
             int bv;
+            bool wasLoading = isLoading;
 
             if (!isLoading)
             {
@@ -148,6 +149,7 @@ namespace SDF3Konfigurator.Views
                 allowToSave();
             }
 
+            isLoading = true;
             loadConfigDefinition();
             configDefinition.LoadFormAssign(viewModel);
 
@@ -157,16 +159,20 @@ namespace SDF3Konfigurator.Views
             pickpin.ItemsSource = null;
             pickpin.ItemsSource = viewModel.PinList;
             pickpin.SelectedIndex = bv;
+            isLoading = wasLoading;
         }
 
         private void Pickpin_SelectedIndexChanged(object sender, EventArgs e)
         {
+            bool wasLoading = isLoading;
+
             if (!isLoading)
             {
                 configDefinition.SaveAssign(viewModel, viewModel.ConfigDataStore);
                 allowToSave();
             }
 
+            isLoading = true;
             if (pickpin.IsEnabled)
             {
                 pickpin.IsEnabled = false;
@@ -176,6 +182,7 @@ namespace SDF3Konfigurator.Views
             configDefinition.LoadFormAssign(viewModel);
 
             pickpin.IsEnabled = true;
+            isLoading = wasLoading;
 
         }
 
