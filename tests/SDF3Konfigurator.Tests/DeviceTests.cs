@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SDF3Konfigurator.Tests
@@ -42,6 +44,13 @@ namespace SDF3Konfigurator.Tests
 
             Assert.Contains("SDF3-0001: restart", phone.Do("tap Restart Urządzenia"));
             Assert.True(phone.Device.Linked);
+
+            // The link drops once the device has every value: no answer to APPLY is an error, not a wait forever.
+            phone.Device.Config.Clear();
+            var drop = Task.Run(() => { SpinWait.SpinUntil(() => phone.Device.Config.Count == profile.Count, 60000); phone.Host.Bluetooth.Disconnect(); });
+            phone.Do("tap Wyślij do SDF3");
+            drop.Wait();
+            Assert.True(phone.User.Saw("alert: Błąd | Błąd wysyłania konfiguracji."));
         }
 
         [Fact]

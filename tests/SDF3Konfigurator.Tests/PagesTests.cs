@@ -28,7 +28,10 @@ namespace SDF3Konfigurator.Tests
         {
             var phone = new Phone("--fiscal", "2300,800,500,0,10000,10100,10100,ABC123,2024-01-02");
             phone.OpenProfile();
-            phone.Do("tap Opcje fiskalne", "tap Informacje o urządzeniu");
+            phone.Device.Config[("OPCJE FISKALNE", "taxRateToFiscal")] = ""; // a device with no tax rate chosen
+            phone.Do("tap Odbierz z SDF3", "tap Opcje fiskalne", "type timeServer1 ts0.example", "tap Zapisz");
+            Assert.Equal(("", "ts0.example"), (phone.Config()["taxRateToFiscal"], phone.Config()["customTimeServer1"]));
+            phone.Do("tap Informacje o urządzeniu");
             var screen = phone.Screen;
             foreach (var tax in new[] { "A: 23.00%", "B: 8.00%", "D: 0.00%", "E: Zwolniona", "F: Nieużywana" })
                 Assert.Contains("Stawka " + tax, screen);

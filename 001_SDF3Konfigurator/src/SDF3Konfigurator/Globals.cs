@@ -77,24 +77,25 @@ namespace SDF3Konfigurator
 
 
             
-            int len;
+            int len, sent = 0;
             do
             {
-                if (!isExportMode) len = bluetooth.Write(data, 0, data.Length);
+                if (!isExportMode) len = bluetooth.Write(data, sent, data.Length - sent);
                 else
                 {
                     exportStream.Write(data, 0, data.Length);
                     len = data.Length;
                 }
+                sent += len;
 
-                if (len != data.Length)
+                if (sent != data.Length)
                 {
                     Console.WriteLine("ERROR write data:" + data.Length + " write:" + len + "retry...");
                     System.Threading.Tasks.Task.Delay(10).Wait();
                 }
-            } while (len == 0);
+            } while (sent < data.Length && bluetooth.isConnected());
 
-            return len;
+            return sent;
         }
 
         public static bool OnPacket(byte[] data)

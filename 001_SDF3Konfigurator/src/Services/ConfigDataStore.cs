@@ -380,12 +380,14 @@ namespace SDF3Konfigurator.Services
             bool updateNeed = false;
             foreach(Models.ConfigItem j in configDefinition)
             {
-                if((!dbItems[i].name.Equals(j.name)) || dbItems[i].category != j.category)
+                if(i >= dbItems.Count || (!dbItems[i].name.Equals(j.name)) || dbItems[i].category != j.category)
                 {
                     updateNeed = true;
+                    j.id = 0;
+                    j.id_profile = profile_id;
                     await AddItemAsync(j);
-                    i++;
                 }
+                else i++;
             }
 
             return await Task.FromResult(updateNeed);

@@ -138,7 +138,7 @@ namespace SDF3Konfigurator.Views
 
                 if (readPacketCount == viewModel.ConfigDataStore.getCfgItemsCount())
                 {
-                    timeSinceLastPacket = 0;
+                    timeSinceLastPacket = System.Environment.TickCount - 1000L;
                     viewModel.LoadItemsCommand.Execute(null);
 
                     Globals.progressDlg.HideDlg();

@@ -33,6 +33,7 @@ namespace SDF3Konfigurator.Views
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+            isLoading = true;
             //Uruchom zaczytanie formularza
             viewModel.LoadItemsCommand.Execute(null);
             //Poczekać na załadowanie konfiguracji

@@ -95,7 +95,7 @@ namespace SDF3Konfigurator.Views
                         {
                             item.value1 = ida.Value;
                         }
-                        else
+                        else if (p.SelectedItem != null)
                         {
                             item.value1 = p.SelectedItem.ToString();
                         }

@@ -258,7 +258,7 @@ namespace SDF3Konfigurator.ViewModels
                 Globals.SendArray(applyStream.ToArray(), false);
 
                 if (Globals.isExportMode == false)
-                    while (true)
+                    for (int tries = 1; ; tries++)
                     {
                         System.Threading.Tasks.Task.Delay(1000).Wait();
                         if (Globals.TryReadBt() > 0)
@@ -266,6 +266,8 @@ namespace SDF3Konfigurator.ViewModels
                             System.Threading.Tasks.Task.Delay(5000).Wait();
                             break;
                         }
+                        if (tries == 10)
+                            throw new Exception("Apply BT error");
                     }
 
             }

@@ -99,6 +99,7 @@ namespace SDF3Konfigurator.Views
 
         private async void loadConfiguration()
         {
+            isLoading = true;
             viewModel.LoadItemsCommand.Execute(null);
 
             while (!viewModel.Loaded)
