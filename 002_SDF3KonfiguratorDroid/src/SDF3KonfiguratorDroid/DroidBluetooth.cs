@@ -32,6 +32,7 @@ namespace SDF3Konfigurator.Droid
         private ObservableCollection<PairedBtItem> pairedDevices;
 
         private BluetoothSocket socket;
+        private Java.IO.BufferedReader reader;
         private Boolean is_connected = false;
         private Boolean stopScan = false;
 
@@ -82,6 +83,7 @@ namespace SDF3Konfigurator.Droid
         {
             Intent intentOpenBluetoothSettings = new Intent();
             intentOpenBluetoothSettings.SetAction(Android.Provider.Settings.ActionBluetoothSettings);
+            intentOpenBluetoothSettings.AddFlags(ActivityFlags.NewTask);
             _context.StartActivity(intentOpenBluetoothSettings);
         }
 
@@ -204,6 +206,7 @@ namespace SDF3Konfigurator.Droid
                 foreach (var uuid in uuids) {
                     if (uuid.Equals(sppUuid)) {
                         socket = device.CreateRfcommSocketToServiceRecord(uuid.Uuid);
+                        reader = new Java.IO.BufferedReader(new Java.IO.InputStreamReader(socket.InputStream));
                     }
                 }
             } catch (Exception ex) {
@@ -246,6 +249,7 @@ namespace SDF3Konfigurator.Droid
                     InvokeAbortBroadcast();
                     BluetoothDevice device = (BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice);
                     int pin = intent.GetIntExtra(BluetoothDevice.ExtraPairingKey, 0);
+                    TrySetPin(device, pin.ToString());
                 }
             }
             // Bluetooth is disconnecting
@@ -322,7 +326,7 @@ namespace SDF3Konfigurator.Droid
             if(!IsBTConnected()) return;
             if(socket == null) return;
             if(!socket.IsConnected) return;
-            Java.IO.BufferedReader br = new Java.IO.BufferedReader(new Java.IO.InputStreamReader(socket.InputStream));
+            Java.IO.BufferedReader br = reader;
             int bytes = 0;
 
             System.Threading.Thread.Sleep(100);
@@ -384,18 +388,18 @@ namespace SDF3Konfigurator.Droid
                 return 0;
             }
 
-            Java.IO.BufferedReader br = new Java.IO.BufferedReader(new Java.IO.InputStreamReader(socket.InputStream));
+            Java.IO.BufferedReader br = reader;
             int bytes = 0;
             if (br.Ready())
             {
                 char[] SDF3_buffer = new char[count / 2];
                 if (IsBTConnected())
-                    bytes = br.Read(SDF3_buffer, offset, SDF3_buffer.Length);
+                    bytes = br.Read(SDF3_buffer, 0, SDF3_buffer.Length);
                 else bytes = 0;
 
                 if (bytes > 0) {
                     byte[] bb = System.Text.Encoding.ASCII.GetBytes(new string(SDF3_buffer, 0, bytes));
-                    System.Array.Copy(bb, buffer, bb.Length);
+                    System.Array.Copy(bb, 0, buffer, offset, bb.Length);
                     bytes = bb.Length;
                 }
             }

@@ -67,6 +67,7 @@ namespace SDF3Konfigurator.Droid
             {
                 context.RegisterReceiver(wifiReceiver, new IntentFilter(Android.Net.Wifi.WifiManager.ScanResultsAvailableAction));
                 availableNetworks = wifiReceiver.Scan();
+                context.UnregisterReceiver(wifiReceiver);
             });
 
             return availableNetworks;
