@@ -3,6 +3,7 @@
 // it: Execute runs one console command (see HostOptions.Usage) on the stand-in's main thread, then lets it settle.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics.Metrics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -40,6 +41,7 @@ namespace SDF3Konfigurator.Host
             Directory.CreateDirectory(options.DataDir);
             var h = new HostApp(options);
             MainThread.Start();
+            http ??= Listen();
             User.Current = (IUser)h.consoleUser ?? options.User;
             DependencyService.RegisterSingleton<IBluetooth>(h.Bluetooth);
             DependencyService.RegisterSingleton<IWifi>(new Wifi(options.Networks, h.output));
@@ -107,14 +109,32 @@ namespace SDF3Konfigurator.Host
             return output.Take();
         }
 
-        // Settled: the main thread quiet and nothing queued for the thread pool, where the app's database work
-        // (its writes are not awaited) waits for a thread. False when SettleSeconds passed first.
+        // The app's HTTP requests under way (the runtime's http.client.active_requests) and when the last one ended.
+        static long httpActive, httpEnded;
+        static MeterListener http;
+        static MeterListener Listen()
+        {
+            var l = new MeterListener();
+            l.InstrumentPublished = (i, me) => { if (i.Meter.Name == "System.Net.Http" && i.Name == "http.client.active_requests") me.EnableMeasurementEvents(i); };
+            l.SetMeasurementEventCallback<long>((i, change, tags, state) =>
+            {
+                Interlocked.Add(ref httpActive, change);
+                Interlocked.Exchange(ref httpEnded, Environment.TickCount64);
+            });
+            l.Start();
+            return l;
+        }
+
+        // Settled: the main thread quiet, no HTTP request under way or just ended (its answer is on its way to the
+        // main thread), and nothing queued for the thread pool, where the app's database work (its writes are not
+        // awaited) waits for a thread. False when SettleSeconds passed first.
         bool Settle()
         {
             var until = DateTime.Now.AddSeconds(Options.SettleSeconds);
             while (MainThread.Settle(maxMs: Options.SettleSeconds * 1000))
             {
-                if (ThreadPool.PendingWorkItemCount == 0) return true;
+                if (ThreadPool.PendingWorkItemCount == 0 && Interlocked.Read(ref httpActive) == 0
+                    && Environment.TickCount64 - Interlocked.Read(ref httpEnded) >= 300) return true;
                 if (DateTime.Now > until) return false;
                 Thread.Sleep(10);
             }
