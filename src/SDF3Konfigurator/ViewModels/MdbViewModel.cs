@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
+using static SDF3Konfigurator.Services.ConfigDataStore;
 
 namespace SDF3Konfigurator.ViewModels
 {
@@ -87,15 +88,15 @@ namespace SDF3Konfigurator.ViewModels
             if (mdb == 0)
             {
                 //Start at 241, step 3
-                TypStart = 241;
+                TypStart = (int)ConfigType.CD_MDB0_0_Active;
             }else if (mdb == 1)
             {
                 //Start at 289, step 3
-                TypStart = 289;
+                TypStart = (int)ConfigType.CD_MDB1_0_Active;
             }else if (mdb == 2)
             {
                 //Start at 337, step 3
-                TypStart = 337;
+                TypStart = (int)ConfigType.CD_MDB2_0_Active;
             }
 
             for(int i=0; i<16; i++)

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SDF3Konfigurator.ViewModels;
+using static SDF3Konfigurator.Services.ConfigDataStore;
 
 namespace SDF3Konfigurator.Views
 {
@@ -35,7 +36,7 @@ namespace SDF3Konfigurator.Views
                 return;
 
             int idx = 0;
-            int start = 79;
+            int start = (int)ConfigType.CD_ccT0_Active;
             int done = 0;
 
             for (int c = 0; c < 3; c++)
@@ -50,7 +51,7 @@ namespace SDF3Konfigurator.Views
             
             done = 0;
             idx = 0;
-            start = 85;
+            start = (int)ConfigType.CD_ccT0_0_Active;
 
             for (int c = 0; c < 3 && done==0; c++)
             {
@@ -92,13 +93,13 @@ namespace SDF3Konfigurator.Views
 
         async void allowToSave()
         {
-            ConfigItem p1 = viewModel.GetItemByTypeID(80);
-            ConfigItem p2 = viewModel.GetItemByTypeID(82);
-            ConfigItem p3 = viewModel.GetItemByTypeID(84);
+            ConfigItem p1 = viewModel.GetItemByTypeID((int)ConfigType.CD_ccT0_DeviceID);
+            ConfigItem p2 = viewModel.GetItemByTypeID((int)ConfigType.CD_ccT1_DeviceID);
+            ConfigItem p3 = viewModel.GetItemByTypeID((int)ConfigType.CD_ccT2_DeviceID);
 
-            ConfigItem a1 = viewModel.GetItemByTypeID(79);
-            ConfigItem a2 = viewModel.GetItemByTypeID(81);
-            ConfigItem a3 = viewModel.GetItemByTypeID(83);
+            ConfigItem a1 = viewModel.GetItemByTypeID((int)ConfigType.CD_ccT0_Active);
+            ConfigItem a2 = viewModel.GetItemByTypeID((int)ConfigType.CD_ccT1_Active);
+            ConfigItem a3 = viewModel.GetItemByTypeID((int)ConfigType.CD_ccT2_Active);
 
             if ((p1.value1 == p2.value1 && a1.value1 == "yes" && a2.value1 == "yes") || 
                 (p1.value1 == p3.value1 && a1.value1 == "yes" && a3.value1 == "yes") ||
@@ -165,62 +166,62 @@ namespace SDF3Konfigurator.Views
             {
                 case 0:
                     {
-                        pinSet(85, value);
-                        pinSet(88, value);
-                        pinSet(91, value);
-                        pinSet(94, value);
-                        pinSet(97, value);
-                        pinSet(100, value);
-                        pinSet(103, value);
-                        pinSet(106, value);
-                        pinSet(109, value);
-                        pinSet(112, value);
-                        pinSet(115, value);
-                        pinSet(118, value);
-                        pinSet(121, value);
-                        pinSet(124, value);
-                        pinSet(127, value);
-                        pinSet(130, value);
+                        pinSet((int)ConfigType.CD_ccT0_0_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_1_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_2_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_3_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_4_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_5_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_6_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_7_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_8_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_9_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_10_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_11_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_12_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_13_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_14_Active, value);
+                        pinSet((int)ConfigType.CD_ccT0_15_Active, value);
                         break;
                     }
                 case 1:
                     {
-                        pinSet(133, value);
-                        pinSet(136, value);
-                        pinSet(139, value);
-                        pinSet(142, value);
-                        pinSet(145, value);
-                        pinSet(148, value);
-                        pinSet(151, value);
-                        pinSet(154, value);
-                        pinSet(157, value);
-                        pinSet(160, value);
-                        pinSet(163, value);
-                        pinSet(166, value);
-                        pinSet(169, value);
-                        pinSet(172, value);
-                        pinSet(175, value);
-                        pinSet(178, value);
+                        pinSet((int)ConfigType.CD_ccT1_0_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_1_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_2_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_3_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_4_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_5_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_6_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_7_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_8_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_9_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_10_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_11_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_12_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_13_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_14_Active, value);
+                        pinSet((int)ConfigType.CD_ccT1_15_Active, value);
                         break;
                     }
                 case 2:
                     {
-                        pinSet(181, value);
-                        pinSet(184, value);
-                        pinSet(187, value);
-                        pinSet(190, value);
-                        pinSet(193, value);
-                        pinSet(196, value);
-                        pinSet(199, value);
-                        pinSet(202, value);
-                        pinSet(205, value);
-                        pinSet(208, value);
-                        pinSet(211, value);
-                        pinSet(214, value);
-                        pinSet(217, value);
-                        pinSet(220, value);
-                        pinSet(223, value);
-                        pinSet(226, value);
+                        pinSet((int)ConfigType.CD_ccT2_0_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_1_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_2_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_3_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_4_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_5_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_6_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_7_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_8_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_9_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_10_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_11_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_12_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_13_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_14_Active, value);
+                        pinSet((int)ConfigType.CD_ccT2_15_Active, value);
                         break;
                     }
             }

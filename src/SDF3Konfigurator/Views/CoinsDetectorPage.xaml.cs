@@ -4,6 +4,7 @@ using SDF3Konfigurator.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
+using static SDF3Konfigurator.Services.ConfigDataStore;
 
 namespace SDF3Konfigurator.Views
 {
@@ -24,10 +25,10 @@ namespace SDF3Konfigurator.Views
 
             configDefinition = new ConfigurablePage();
             //powiązanie zmiennej z obiektem formularza
-            configDefinition.AddAssign(27, cdactive);
-            configDefinition.AddAssign(28, timeout);
-            configDefinition.AddAssign(29, impactive);
-            configDefinition.AddAssign(465, aquarama_rs232_active);
+            configDefinition.AddAssign((int)ConfigType.CD_Active, cdactive);
+            configDefinition.AddAssign((int)ConfigType.CD_CoinTimeout, timeout);
+            configDefinition.AddAssign((int)ConfigType.CDI_Active, impactive);
+            configDefinition.AddAssign((int)ConfigType.Aquarama_RS232_Active, aquarama_rs232_active);
         }
 
         protected override async void OnAppearing()

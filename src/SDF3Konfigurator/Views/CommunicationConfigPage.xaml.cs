@@ -4,6 +4,7 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using static SDF3Konfigurator.Services.ConfigDataStore;
 
 namespace SDF3Konfigurator.Views
 {
@@ -20,18 +21,18 @@ namespace SDF3Konfigurator.Views
             InitializeComponent();
             BindingContext = viewModel = new CommunicationConfigViewModel();
             configDefinition = new ConfigurablePage();
-            configDefinition.AddAssign(388, internet_iface);
-            configDefinition.AddAssign(389, network_monitor);
-            configDefinition.AddAssign(390, refresh_time);
-            configDefinition.AddAssign(391, ping_enable);
-            configDefinition.AddAssign(392, ping_address);
-            configDefinition.AddAssign(419, mqtt_enable);
-            configDefinition.AddAssign(393, proxy_active);
-            configDefinition.AddAssign(394, proxy_url);
-            configDefinition.AddAssign(395, proxy_port);
-            configDefinition.AddAssign(396, proxy_options);
-            configDefinition.AddAssign(397, proxy_user);
-            configDefinition.AddAssign(398, proxy_pass);
+            configDefinition.AddAssign((int)ConfigType.INTERNET_IFACE, internet_iface);
+            configDefinition.AddAssign((int)ConfigType.NETWORK_MONITOR, network_monitor);
+            configDefinition.AddAssign((int)ConfigType.REFRESH_TIME, refresh_time);
+            configDefinition.AddAssign((int)ConfigType.PING_ENABLE, ping_enable);
+            configDefinition.AddAssign((int)ConfigType.PING_ADDRESS, ping_address);
+            configDefinition.AddAssign((int)ConfigType.MQTT_ENABLED, mqtt_enable);
+            configDefinition.AddAssign((int)ConfigType.PROXY_ACTIVE, proxy_active);
+            configDefinition.AddAssign((int)ConfigType.PROXY_URL, proxy_url);
+            configDefinition.AddAssign((int)ConfigType.PROXY_PORT, proxy_port);
+            configDefinition.AddAssign((int)ConfigType.PROXY_OPTIONS, proxy_options);
+            configDefinition.AddAssign((int)ConfigType.PROXY_USER, proxy_user);
+            configDefinition.AddAssign((int)ConfigType.PROXY_PASS, proxy_pass);
             viewModel.LoadItemsCommand.Execute(null);
             internet_iface.SelectedIndex = 0;
             AdwancedStack.IsVisible = false;

@@ -5,6 +5,7 @@ using Xamarin.Forms.Xaml;
 using SDF3Konfigurator.ViewModels;
 using SDF3Konfigurator.Models;
 using System.Diagnostics;
+using static SDF3Konfigurator.Services.ConfigDataStore;
 
 namespace SDF3Konfigurator.Views
 {
@@ -14,26 +15,91 @@ namespace SDF3Konfigurator.Views
         // config item types set by picker, other than the coin types
         private static readonly int[] pickerTypes =
         {
-            1, 8, 12, 19, 418, 25, 26, 27, 29, 30, 37, 44, 51, 58, 65, 79, 81, 83,
-            85, 88, 91, 94, 97, 100, 103, 106, 109, 112, 115, 118, 121, 124, 127, 130,
-            133, 136, 139, 142, 145, 148, 151, 154, 157, 160, 163, 166, 169, 172, 175, 178,
-            181, 184, 187, 190, 193, 196, 199, 202, 205, 208, 211, 214, 217, 220, 223, 226,
-            229, 232, 235, 241, 244, 247, 250, 253, 256, 259, 262, 265, 268, 271, 274, 277,
-            280, 283, 286, 289, 292, 295, 298, 301, 304, 307, 310, 313, 316, 319, 322, 325,
-            328, 331, 334, 337, 340, 343, 346, 349, 352, 355, 358, 361, 364, 367, 370, 373,
-            376, 379, 382
+            (int)ConfigType.DHCP, (int)ConfigType.ACTIVE, (int)ConfigType.WDHCP, (int)ConfigType.WACTIVE, (int)ConfigType.WHIDDEN,
+            (int)ConfigType.COM5, (int)ConfigType.ACTIVE3G, (int)ConfigType.CD_Active, (int)ConfigType.CDI_Active,
+            (int)ConfigType.CDIP0_Active, (int)ConfigType.CDIP1_Active, (int)ConfigType.CDIP2_Active, (int)ConfigType.CDIP3_Active,
+            (int)ConfigType.CDIP4_Active, (int)ConfigType.CDIP5_Active,
+            (int)ConfigType.CD_ccT0_Active, (int)ConfigType.CD_ccT1_Active, (int)ConfigType.CD_ccT2_Active,
+            (int)ConfigType.CD_ccT0_0_Active, (int)ConfigType.CD_ccT0_1_Active, (int)ConfigType.CD_ccT0_2_Active,
+            (int)ConfigType.CD_ccT0_3_Active, (int)ConfigType.CD_ccT0_4_Active, (int)ConfigType.CD_ccT0_5_Active,
+            (int)ConfigType.CD_ccT0_6_Active, (int)ConfigType.CD_ccT0_7_Active, (int)ConfigType.CD_ccT0_8_Active,
+            (int)ConfigType.CD_ccT0_9_Active, (int)ConfigType.CD_ccT0_10_Active, (int)ConfigType.CD_ccT0_11_Active,
+            (int)ConfigType.CD_ccT0_12_Active, (int)ConfigType.CD_ccT0_13_Active, (int)ConfigType.CD_ccT0_14_Active,
+            (int)ConfigType.CD_ccT0_15_Active,
+            (int)ConfigType.CD_ccT1_0_Active, (int)ConfigType.CD_ccT1_1_Active, (int)ConfigType.CD_ccT1_2_Active,
+            (int)ConfigType.CD_ccT1_3_Active, (int)ConfigType.CD_ccT1_4_Active, (int)ConfigType.CD_ccT1_5_Active,
+            (int)ConfigType.CD_ccT1_6_Active, (int)ConfigType.CD_ccT1_7_Active, (int)ConfigType.CD_ccT1_8_Active,
+            (int)ConfigType.CD_ccT1_9_Active, (int)ConfigType.CD_ccT1_10_Active, (int)ConfigType.CD_ccT1_11_Active,
+            (int)ConfigType.CD_ccT1_12_Active, (int)ConfigType.CD_ccT1_13_Active, (int)ConfigType.CD_ccT1_14_Active,
+            (int)ConfigType.CD_ccT1_15_Active,
+            (int)ConfigType.CD_ccT2_0_Active, (int)ConfigType.CD_ccT2_1_Active, (int)ConfigType.CD_ccT2_2_Active,
+            (int)ConfigType.CD_ccT2_3_Active, (int)ConfigType.CD_ccT2_4_Active, (int)ConfigType.CD_ccT2_5_Active,
+            (int)ConfigType.CD_ccT2_6_Active, (int)ConfigType.CD_ccT2_7_Active, (int)ConfigType.CD_ccT2_8_Active,
+            (int)ConfigType.CD_ccT2_9_Active, (int)ConfigType.CD_ccT2_10_Active, (int)ConfigType.CD_ccT2_11_Active,
+            (int)ConfigType.CD_ccT2_12_Active, (int)ConfigType.CD_ccT2_13_Active, (int)ConfigType.CD_ccT2_14_Active,
+            (int)ConfigType.CD_ccT2_15_Active,
+            (int)ConfigType.CD_MDB0_Active, (int)ConfigType.CD_MDB1_Active, (int)ConfigType.CD_MDB2_Active,
+            (int)ConfigType.CD_MDB0_0_Active, (int)ConfigType.CD_MDB0_1_Active, (int)ConfigType.CD_MDB0_2_Active,
+            (int)ConfigType.CD_MDB0_3_Active, (int)ConfigType.CD_MDB0_4_Active, (int)ConfigType.CD_MDB0_5_Active,
+            (int)ConfigType.CD_MDB0_6_Active, (int)ConfigType.CD_MDB0_7_Active, (int)ConfigType.CD_MDB0_8_Active,
+            (int)ConfigType.CD_MDB0_9_Active, (int)ConfigType.CD_MDB0_10_Active, (int)ConfigType.CD_MDB0_11_Active,
+            (int)ConfigType.CD_MDB0_12_Active, (int)ConfigType.CD_MDB0_13_Active, (int)ConfigType.CD_MDB0_14_Active,
+            (int)ConfigType.CD_MDB0_15_Active,
+            (int)ConfigType.CD_MDB1_0_Active, (int)ConfigType.CD_MDB1_1_Active, (int)ConfigType.CD_MDB1_2_Active,
+            (int)ConfigType.CD_MDB1_3_Active, (int)ConfigType.CD_MDB1_4_Active, (int)ConfigType.CD_MDB1_5_Active,
+            (int)ConfigType.CD_MDB1_6_Active, (int)ConfigType.CD_MDB1_7_Active, (int)ConfigType.CD_MDB1_8_Active,
+            (int)ConfigType.CD_MDB1_9_Active, (int)ConfigType.CD_MDB1_10_Active, (int)ConfigType.CD_MDB1_11_Active,
+            (int)ConfigType.CD_MDB1_12_Active, (int)ConfigType.CD_MDB1_13_Active, (int)ConfigType.CD_MDB1_14_Active,
+            (int)ConfigType.CD_MDB1_15_Active,
+            (int)ConfigType.CD_MDB2_0_Active, (int)ConfigType.CD_MDB2_1_Active, (int)ConfigType.CD_MDB2_2_Active,
+            (int)ConfigType.CD_MDB2_3_Active, (int)ConfigType.CD_MDB2_4_Active, (int)ConfigType.CD_MDB2_5_Active,
+            (int)ConfigType.CD_MDB2_6_Active, (int)ConfigType.CD_MDB2_7_Active, (int)ConfigType.CD_MDB2_8_Active,
+            (int)ConfigType.CD_MDB2_9_Active, (int)ConfigType.CD_MDB2_10_Active, (int)ConfigType.CD_MDB2_11_Active,
+            (int)ConfigType.CD_MDB2_12_Active, (int)ConfigType.CD_MDB2_13_Active, (int)ConfigType.CD_MDB2_14_Active,
+            (int)ConfigType.CD_MDB2_15_Active
         };
 
         // config item types set by the payment picker
         private static readonly int[] coinTypes =
         {
-            31, 38, 45, 52, 59, 66,
-            86, 89, 92, 95, 98, 101, 104, 107, 110, 113, 116, 119, 122, 125, 128, 131,
-            182, 185, 188, 191, 194, 197, 200, 203, 206, 209, 212, 215, 218, 221, 224, 227,
-            134, 137, 140, 143, 146, 149, 152, 155, 158, 161, 164, 167, 170, 173, 176, 179,
-            242, 245, 248, 251, 254, 257, 260, 263, 266, 269, 272, 275, 278, 281, 284, 287,
-            338, 341, 344, 347, 350, 353, 356, 359, 362, 365, 368, 371, 374, 377, 380, 383,
-            290, 293, 296, 299, 302, 305, 308, 311, 314, 317, 320, 323, 326, 329, 332, 335
+            (int)ConfigType.CDIP0_CoinType, (int)ConfigType.CDIP1_CoinType, (int)ConfigType.CDIP2_CoinType, (int)ConfigType.CDIP3_CoinType,
+            (int)ConfigType.CDIP4_CoinType, (int)ConfigType.CDIP5_CoinType,
+            (int)ConfigType.CD_ccT0_0_CoinType, (int)ConfigType.CD_ccT0_1_CoinType, (int)ConfigType.CD_ccT0_2_CoinType,
+            (int)ConfigType.CD_ccT0_3_CoinType, (int)ConfigType.CD_ccT0_4_CoinType, (int)ConfigType.CD_ccT0_5_CoinType,
+            (int)ConfigType.CD_ccT0_6_CoinType, (int)ConfigType.CD_ccT0_7_CoinType, (int)ConfigType.CD_ccT0_8_CoinType,
+            (int)ConfigType.CD_ccT0_9_CoinType, (int)ConfigType.CD_ccT0_10_CoinType, (int)ConfigType.CD_ccT0_11_CoinType,
+            (int)ConfigType.CD_ccT0_12_CoinType, (int)ConfigType.CD_ccT0_13_CoinType, (int)ConfigType.CD_ccT0_14_CoinType,
+            (int)ConfigType.CD_ccT0_15_CoinType,
+            (int)ConfigType.CD_ccT2_0_CoinType, (int)ConfigType.CD_ccT2_1_CoinType, (int)ConfigType.CD_ccT2_2_CoinType,
+            (int)ConfigType.CD_ccT2_3_CoinType, (int)ConfigType.CD_ccT2_4_CoinType, (int)ConfigType.CD_ccT2_5_CoinType,
+            (int)ConfigType.CD_ccT2_6_CoinType, (int)ConfigType.CD_ccT2_7_CoinType, (int)ConfigType.CD_ccT2_8_CoinType,
+            (int)ConfigType.CD_ccT2_9_CoinType, (int)ConfigType.CD_ccT2_10_CoinType, (int)ConfigType.CD_ccT2_11_CoinType,
+            (int)ConfigType.CD_ccT2_12_CoinType, (int)ConfigType.CD_ccT2_13_CoinType, (int)ConfigType.CD_ccT2_14_CoinType,
+            (int)ConfigType.CD_ccT2_15_CoinType,
+            (int)ConfigType.CD_ccT1_0_CoinType, (int)ConfigType.CD_ccT1_1_CoinType, (int)ConfigType.CD_ccT1_2_CoinType,
+            (int)ConfigType.CD_ccT1_3_CoinType, (int)ConfigType.CD_ccT1_4_CoinType, (int)ConfigType.CD_ccT1_5_CoinType,
+            (int)ConfigType.CD_ccT1_6_CoinType, (int)ConfigType.CD_ccT1_7_CoinType, (int)ConfigType.CD_ccT1_8_CoinType,
+            (int)ConfigType.CD_ccT1_9_CoinType, (int)ConfigType.CD_ccT1_10_CoinType, (int)ConfigType.CD_ccT1_11_CoinType,
+            (int)ConfigType.CD_ccT1_12_CoinType, (int)ConfigType.CD_ccT1_13_CoinType, (int)ConfigType.CD_ccT1_14_CoinType,
+            (int)ConfigType.CD_ccT1_15_CoinType,
+            (int)ConfigType.CD_MDB0_0_CoinType, (int)ConfigType.CD_MDB0_1_CoinType, (int)ConfigType.CD_MDB0_2_CoinType,
+            (int)ConfigType.CD_MDB0_3_CoinType, (int)ConfigType.CD_MDB0_4_CoinType, (int)ConfigType.CD_MDB0_5_CoinType,
+            (int)ConfigType.CD_MDB0_6_CoinType, (int)ConfigType.CD_MDB0_7_CoinType, (int)ConfigType.CD_MDB0_8_CoinType,
+            (int)ConfigType.CD_MDB0_9_CoinType, (int)ConfigType.CD_MDB0_10_CoinType, (int)ConfigType.CD_MDB0_11_CoinType,
+            (int)ConfigType.CD_MDB0_12_CoinType, (int)ConfigType.CD_MDB0_13_CoinType, (int)ConfigType.CD_MDB0_14_CoinType,
+            (int)ConfigType.CD_MDB0_15_CoinType,
+            (int)ConfigType.CD_MDB2_0_CoinType, (int)ConfigType.CD_MDB2_1_CoinType, (int)ConfigType.CD_MDB2_2_CoinType,
+            (int)ConfigType.CD_MDB2_3_CoinType, (int)ConfigType.CD_MDB2_4_CoinType, (int)ConfigType.CD_MDB2_5_CoinType,
+            (int)ConfigType.CD_MDB2_6_CoinType, (int)ConfigType.CD_MDB2_7_CoinType, (int)ConfigType.CD_MDB2_8_CoinType,
+            (int)ConfigType.CD_MDB2_9_CoinType, (int)ConfigType.CD_MDB2_10_CoinType, (int)ConfigType.CD_MDB2_11_CoinType,
+            (int)ConfigType.CD_MDB2_12_CoinType, (int)ConfigType.CD_MDB2_13_CoinType, (int)ConfigType.CD_MDB2_14_CoinType,
+            (int)ConfigType.CD_MDB2_15_CoinType,
+            (int)ConfigType.CD_MDB1_0_CoinType, (int)ConfigType.CD_MDB1_1_CoinType, (int)ConfigType.CD_MDB1_2_CoinType,
+            (int)ConfigType.CD_MDB1_3_CoinType, (int)ConfigType.CD_MDB1_4_CoinType, (int)ConfigType.CD_MDB1_5_CoinType,
+            (int)ConfigType.CD_MDB1_6_CoinType, (int)ConfigType.CD_MDB1_7_CoinType, (int)ConfigType.CD_MDB1_8_CoinType,
+            (int)ConfigType.CD_MDB1_9_CoinType, (int)ConfigType.CD_MDB1_10_CoinType, (int)ConfigType.CD_MDB1_11_CoinType,
+            (int)ConfigType.CD_MDB1_12_CoinType, (int)ConfigType.CD_MDB1_13_CoinType, (int)ConfigType.CD_MDB1_14_CoinType,
+            (int)ConfigType.CD_MDB1_15_CoinType
         };
 
         ConfigItemDetailViewModel viewModel;

@@ -5,6 +5,7 @@ using Plugin.Toast;
 using Plugin.Toast.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using static SDF3Konfigurator.Services.ConfigDataStore;
 
 namespace SDF3Konfigurator.Views
 {
@@ -23,15 +24,15 @@ namespace SDF3Konfigurator.Views
             BindingContext = viewModel = new EthConfigViewModel();
 
             configDefinition = new ConfigurablePage();
-            configDefinition.AddAssign(0, @interface);
-            configDefinition.AddAssign(1, activeDHCP);
-            configDefinition.AddAssign(2, address);
-            configDefinition.AddAssign(3, netmask);
-            configDefinition.AddAssign(4, gateway);
-            configDefinition.AddAssign(5, firstDNS);
-            configDefinition.AddAssign(6, secondDNS);
-            configDefinition.AddAssign(7, thirdDNS);
-            configDefinition.AddAssign(8, active);
+            configDefinition.AddAssign((int)ConfigType.INTERFACE, @interface);
+            configDefinition.AddAssign((int)ConfigType.DHCP, activeDHCP);
+            configDefinition.AddAssign((int)ConfigType.ADDRESS, address);
+            configDefinition.AddAssign((int)ConfigType.NETMASK, netmask);
+            configDefinition.AddAssign((int)ConfigType.GATEWAY, gateway);
+            configDefinition.AddAssign((int)ConfigType.DNS1, firstDNS);
+            configDefinition.AddAssign((int)ConfigType.DNS2, secondDNS);
+            configDefinition.AddAssign((int)ConfigType.DNS3, thirdDNS);
+            configDefinition.AddAssign((int)ConfigType.ACTIVE, active);
 
             viewModel.LoadItemsCommand.Execute(null);
         }

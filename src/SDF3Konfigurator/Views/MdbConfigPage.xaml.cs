@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
 using Plugin.Toast;
+using static SDF3Konfigurator.Services.ConfigDataStore;
 
 namespace SDF3Konfigurator.Views
 {
@@ -44,7 +45,7 @@ namespace SDF3Konfigurator.Views
 
             i = 0; // config item index
 
-            MDBTypeLoaded = 229;
+            MDBTypeLoaded = (int)ConfigType.CD_MDB0_Active;
 
             // mdb active, type, format     
             for (int t = 0; t < 3; t++)
@@ -64,7 +65,7 @@ namespace SDF3Konfigurator.Views
 
             e = 0;
             i = 0;
-            b = 241;
+            b = (int)ConfigType.CD_MDB0_0_Active;
 
             for (int bv = 0; bv < 3; bv++)
             {
@@ -122,13 +123,13 @@ namespace SDF3Konfigurator.Views
 
         private async void allowToSave()
         {
-            ConfigItem cih1 = viewModel.GetItemByTypeID(230);
-            ConfigItem cih2 = viewModel.GetItemByTypeID(233);
-            ConfigItem cih3 = viewModel.GetItemByTypeID(236);
+            ConfigItem cih1 = viewModel.GetItemByTypeID((int)ConfigType.CD_MDB0_DeviceID);
+            ConfigItem cih2 = viewModel.GetItemByTypeID((int)ConfigType.CD_MDB1_DeviceID);
+            ConfigItem cih3 = viewModel.GetItemByTypeID((int)ConfigType.CD_MDB2_DeviceID);
 
-            ConfigItem cib1 = viewModel.GetItemByTypeID(229);
-            ConfigItem cib2 = viewModel.GetItemByTypeID(232);
-            ConfigItem cib3 = viewModel.GetItemByTypeID(235);
+            ConfigItem cib1 = viewModel.GetItemByTypeID((int)ConfigType.CD_MDB0_Active);
+            ConfigItem cib2 = viewModel.GetItemByTypeID((int)ConfigType.CD_MDB1_Active);
+            ConfigItem cib3 = viewModel.GetItemByTypeID((int)ConfigType.CD_MDB2_Active);
 
             if
                 (((cih1.value1 == cih2.value1) && (cib1.value1 == "yes") && (cib2.value1 == "yes")) ||

@@ -4,6 +4,7 @@ using Xamarin.Forms.Xaml;
 using SDF3Konfigurator.ViewModels;
 using Plugin.Toast;
 using Newtonsoft.Json;
+using static SDF3Konfigurator.Services.ConfigDataStore;
 
 namespace SDF3Konfigurator.Views
 {
@@ -23,12 +24,12 @@ namespace SDF3Konfigurator.Views
             BindingContext = this.viewModel = new ModemConfigViewModel();
 
             configDefinition = new ConfigurablePage();
-            configDefinition.AddAssign(20, user);
-            configDefinition.AddAssign(21, password);
-            configDefinition.AddAssign(22, pinsim);
-            configDefinition.AddAssign(23, phone);
-            configDefinition.AddAssign(24, apn);
-            configDefinition.AddAssign(26, active3g);
+            configDefinition.AddAssign((int)ConfigType.PPPUSER, user);
+            configDefinition.AddAssign((int)ConfigType.PPPPASSWORD, password);
+            configDefinition.AddAssign((int)ConfigType.SIMPIN, pinsim);
+            configDefinition.AddAssign((int)ConfigType.DIALUPNUMBER, phone);
+            configDefinition.AddAssign((int)ConfigType.APN, apn);
+            configDefinition.AddAssign((int)ConfigType.ACTIVE3G, active3g);
         }
 
         protected override async void OnAppearing()

@@ -7,6 +7,7 @@ using SDF3Konfigurator.Models;
 using SDF3Konfigurator.ViewModels;
 using SDF3Konfigurator.Utilities;
 using System.Runtime.CompilerServices;
+using static SDF3Konfigurator.Services.ConfigDataStore;
 
 namespace SDF3Konfigurator.Views
 {
@@ -29,21 +30,21 @@ namespace SDF3Konfigurator.Views
 
             ContentPageHelper.WlanPage = this;
 
-            configDefinition.AddAssign(9, @interface);
-            configDefinition.AddAssign(12, activeDHCP);
-            configDefinition.AddAssign(10, ssid);
-            configDefinition.AddAssign(11, password);
-            configDefinition.AddAssign(13, address);
-            configDefinition.AddAssign(14, netmask);
-            configDefinition.AddAssign(15, gateway);
-            configDefinition.AddAssign(16, firstDNS);
-            configDefinition.AddAssign(17, secondDNS);
-            configDefinition.AddAssign(18, thirdDNS);
-            configDefinition.AddAssign(19, active);
+            configDefinition.AddAssign((int)ConfigType.WIFACE, @interface);
+            configDefinition.AddAssign((int)ConfigType.WDHCP, activeDHCP);
+            configDefinition.AddAssign((int)ConfigType.WSSID, ssid);
+            configDefinition.AddAssign((int)ConfigType.WPASS, password);
+            configDefinition.AddAssign((int)ConfigType.WADDRESS, address);
+            configDefinition.AddAssign((int)ConfigType.WNETMASK, netmask);
+            configDefinition.AddAssign((int)ConfigType.WGATEWAY, gateway);
+            configDefinition.AddAssign((int)ConfigType.WDNS1, firstDNS);
+            configDefinition.AddAssign((int)ConfigType.WDNS2, secondDNS);
+            configDefinition.AddAssign((int)ConfigType.WDNS3, thirdDNS);
+            configDefinition.AddAssign((int)ConfigType.WACTIVE, active);
 
-            configDefinition.AddAssign(407, ssidHex);
-            configDefinition.AddAssign(408, passwordHex);
-            configDefinition.AddAssign(418, ssidHidden);
+            configDefinition.AddAssign((int)ConfigType.WSSID_HEX, ssidHex);
+            configDefinition.AddAssign((int)ConfigType.WPASS_HEX, passwordHex);
+            configDefinition.AddAssign((int)ConfigType.WHIDDEN, ssidHidden);
         }
 
         protected override async void OnAppearing()
