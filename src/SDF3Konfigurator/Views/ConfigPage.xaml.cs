@@ -309,7 +309,7 @@ namespace SDF3Konfigurator.Views
 
         protected override bool OnBackButtonPressed()
         {
-            long tick = System.DateTime.UtcNow.Ticks / 10000;
+            long tick = System.DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
 
             if (tick - lastPress > 3000)
             {

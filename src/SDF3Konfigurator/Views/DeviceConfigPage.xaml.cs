@@ -154,7 +154,7 @@ namespace SDF3Konfigurator.Views
             }
             Globals.progressDlg.HideDlg();
 
-            await RootPage.NavigateFromCode(1);
+            await RootPage.NavigateFromCode((int)EMenuItems.PROFILE);
         }
     }
 }

@@ -54,7 +54,7 @@ namespace SDF3Konfigurator.Views
             if ((config == null)||(config.Ok))
             {
                 var dec_config = AesHelper.DecryptConfig(itemSelected.configuration, config?.Text);
-                if ((dec_config == null) || (dec_config[0] != 2))
+                if ((dec_config == null) || (dec_config[0] != (byte)ClassSDF3ConfProt.PacketSpChar.PACKET_BEGIN_CH))
                 {
                     Globals.progressDlg.HideDlg();
                     CrossToastPopUp.Current.ShowToastMessage("Błędne hasło.");
@@ -95,7 +95,7 @@ namespace SDF3Konfigurator.Views
                     if (config != null)
                     {
                         var dec_config = AesHelper.DecryptConfig(profile.configuration, config?.Text);
-                        if ((dec_config == null) || (dec_config[0] != 2))
+                        if ((dec_config == null) || (dec_config[0] != (byte)ClassSDF3ConfProt.PacketSpChar.PACKET_BEGIN_CH))
                         {
                             Globals.progressDlg.HideDlg();
                             CrossToastPopUp.Current.ShowToastMessage("Błędne hasło.");

@@ -47,7 +47,7 @@ namespace SDF3Konfigurator.Views
         async void ItemsListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             Globals.profile = (Profile)e.Item;
-            await RootPage.NavigateFromCode(2);
+            await RootPage.NavigateFromCode((int)EMenuItems.SIMPLE);
         }
 
         private async void Button_Clicked(object sender, EventArgs e)
