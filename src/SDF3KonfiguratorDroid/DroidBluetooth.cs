@@ -218,7 +218,7 @@ namespace SDF3Konfigurator.Droid
         public override void OnReceive(Context context, Intent intent)
         {
             String action = intent.Action;
-            System.Console.WriteLine("OnReceive:" + action.ToString());
+            System.Console.WriteLine("OnReceive:" + action);
 
             //find SDF3-XXXX devices
             if (action == BluetoothDevice.ActionFound)
@@ -237,7 +237,7 @@ namespace SDF3Konfigurator.Droid
                     }
                 }
                 if (exist) return;
-                pairedDevices.Add(new PairedBtItem { name = device.Name, mac = device.Address });
+                pairedDevices.Add(item);
                 scannedDevices.Add(device);
             }
 
@@ -326,15 +326,12 @@ namespace SDF3Konfigurator.Droid
             if(!IsBTConnected()) return;
             if(socket == null) return;
             if(!socket.IsConnected) return;
-            Java.IO.BufferedReader br = reader;
-            int bytes = 0;
-
             System.Threading.Thread.Sleep(100);
-            while (br.Ready())
+            while (reader.Ready())
             {
                 long count = 128;
                 char[] SDF3Buffer = new char[count];
-                if (br.Read(SDF3Buffer, 0, (int)count) != count) {
+                if (reader.Read(SDF3Buffer, 0, (int)count) != count) {
                     System.Threading.Thread.Sleep(1000);
                     System.Console.WriteLine("Clear:" + count);
                     continue;
@@ -388,13 +385,12 @@ namespace SDF3Konfigurator.Droid
                 return 0;
             }
 
-            Java.IO.BufferedReader br = reader;
             int bytes = 0;
-            if (br.Ready())
+            if (reader.Ready())
             {
                 char[] SDF3_buffer = new char[count / 2];
                 if (IsBTConnected())
-                    bytes = br.Read(SDF3_buffer, 0, SDF3_buffer.Length);
+                    bytes = reader.Read(SDF3_buffer, 0, SDF3_buffer.Length);
                 else bytes = 0;
 
                 if (bytes > 0) {

@@ -57,8 +57,6 @@ namespace SDF3Konfigurator.Droid
 
         public async Task<IEnumerable<string>> GetAvalibleNetworksAsync()
         {
-            bool result = IsLocationServiceEnabled();
-
             IEnumerable<string> availableNetworks = null;
             WifiManager wifi = (WifiManager)context.GetSystemService(Context.WifiService);
 
@@ -104,7 +102,7 @@ namespace SDF3Konfigurator.Droid
             public IEnumerable<string> Scan()
             {
                 tmr = new Timer(Timeout, null, TIMEOUT_MILLIS, System.Threading.Timeout.Infinite);
-                bool scanRes = wifi.StartScan();
+                wifi.StartScan();
                 receiverARE.WaitOne();
                 return wifiNetworks;
             }

@@ -25,8 +25,7 @@ namespace SDF3Konfigurator.ViewModels
                     string url = ApiClient.storageUrl;
                     string versionFile = "banner_sdf3.png";
 
-                    List<string> updateInfo = new List<string>();
-                    updateInfo = update.getUpdateInfo(url, versionFile, downloadFolder, 1);
+                    update.getUpdateInfo(url, versionFile, downloadFolder, 1);
 
                     if (!System.IO.Directory.Exists(downloadFolder))
                     {
@@ -57,11 +56,10 @@ namespace SDF3Konfigurator.ViewModels
                     string url = ApiClient.storageUrl;
                     string versionFile = "update_sdf3.txt";
 
-                    List<string> updateInfo = new List<string>();
-                    updateInfo = update.getUpdateInfo(url, versionFile, downloadFolder, 1);
+                    List<string> updateInfo = update.getUpdateInfo(url, versionFile, downloadFolder, 1);
 
                     var app = DependencyService.Get<IAppVersionProvider>();
-                    String appVersion = app.AppVersion.ToString().Replace(".","");
+                    String appVersion = app.AppVersion.Replace(".","");
 
                     CultureInfo culture = CultureInfo.InvariantCulture;
                     decimal actualAppVersion = decimal.Parse(appVersion);
@@ -87,11 +85,10 @@ namespace SDF3Konfigurator.ViewModels
 
             });
 
-            DownloadAppCommand = new Command(new System.Action(() =>
+            DownloadAppCommand = new Command(() =>
             {
                 Device.OpenUri(new Uri(ApiClient.storageUrl + "ConnectionTest.apk"));
-            }
-                ));
+            });
 
         }
 

@@ -15,15 +15,13 @@ namespace SDF3Konfigurator.ViewModels
 
             MessagingCenter.Subscribe<ConfigItemDetailPage, ConfigItem>(this, "UpdateConfigItem", async (obj, item) =>
             {
-                var updatedItem = item as ConfigItem;
-                await Globals.dbConnection.UpdateAsync(updatedItem);
+                await Globals.dbConnection.UpdateAsync(item);
                 
             });
 
             MessagingCenter.Subscribe<ConfigItemDetailPage, ConfigItem>(this, "GetConfigItemById", async (obj, item) =>
             {
-                var configItemId = item as ConfigItem;
-                var model = Globals.dbConnection.GetAsync<ConfigItem>(configItemId.id).Result;
+                var model = Globals.dbConnection.GetAsync<ConfigItem>(item.id).Result;
 
                 MessagingCenter.Send<ConfigItemDetailViewModel, ConfigItem>(this, "GetConfigItemByIdResult", model);
             });

@@ -409,8 +409,6 @@ namespace SDF3Konfigurator.ViewModels
 
         private void GetInfoCommand()
         {
-            byte[] bytesArray = new byte[128];
-
             MemoryStream stream = new System.IO.MemoryStream(100);
             BinaryWriter memWriter = new System.IO.BinaryWriter(stream,Encoding.GetEncoding(1250));
             memWriter.Write("GETINFO".ToCharArray());
@@ -423,8 +421,6 @@ namespace SDF3Konfigurator.ViewModels
 
         private void GetIPCommand()
         {
-            byte[] bytesArray = new byte[128];
-
             MemoryStream stream = new System.IO.MemoryStream(100);
             BinaryWriter memWriter = new System.IO.BinaryWriter(stream,Encoding.GetEncoding(1250));
             memWriter.Write("GETIP".ToCharArray());

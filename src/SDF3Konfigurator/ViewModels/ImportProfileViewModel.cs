@@ -77,8 +77,7 @@ namespace SDF3Konfigurator.ViewModels
 
         public async System.Threading.Tasks.Task AddProfile(Profile item)
         {
-            var profile = item;            
-            await Globals.dbConnection.InsertAsync(profile);
+            await Globals.dbConnection.InsertAsync(item);
         }
 
         public async Task<Profile> GetProfile(int profile_id)

@@ -63,7 +63,7 @@ namespace SDF3Konfigurator.ViewModels
                 {
                     if (item.type == type)
                     {    
-                        if(item.value1.ToString() == "yes")
+                        if(item.value1 == "yes")
                         {
                             return ("Aktywny");
                         }

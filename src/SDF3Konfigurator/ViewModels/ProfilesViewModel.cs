@@ -37,17 +37,15 @@ namespace SDF3Konfigurator.ViewModels
 
             MessagingCenter.Subscribe<ProfilesPage, Profile>(this, "DelProfile", async (obj, item) =>
             {
-                var itm = item as Profile;
-                await Globals.dbConnection.DeleteAsync(itm);
-                Items.Remove(itm);
+                await Globals.dbConnection.DeleteAsync(item);
+                Items.Remove(item);
             });
 
             MessagingCenter.Subscribe<ProfilesPage, int>(this, "DelProfileId", async (obj, id) =>
             {
-                int _id = id as int? ?? -1;
                 foreach (Profile p in Items)
                 {
-                    if(p.id == _id)
+                    if(p.id == id)
                     {
                         Items.Remove(p);
                         await Globals.dbConnection.DeleteAsync(p);
@@ -107,13 +105,12 @@ namespace SDF3Konfigurator.ViewModels
 
         async void AddProfile(Profile item)
         {
-            var newItem = item as Profile;
-            Items.Add(newItem);
-            await Globals.dbConnection.InsertAsync(newItem);
+            Items.Add(item);
+            await Globals.dbConnection.InsertAsync(item);
 
             //New Profile initialize
             ConfigDataStore tmpDs = new ConfigDataStore();
-            await tmpDs.InitProfileConfig(newItem);
+            await tmpDs.InitProfileConfig(item);
         }
 
         async Task ExecuteLoadItemsCommand()

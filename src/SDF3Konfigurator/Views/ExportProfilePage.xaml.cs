@@ -55,7 +55,6 @@ namespace SDF3Konfigurator.Views
 
 
 
-         var button = (Button)sender;
          Globals.SetExportMode(true);
             MessagingCenter.Send(this, "SimpleExportCfgPacket");
          byte[] c = Globals.GetExportedData();

@@ -54,7 +54,7 @@ namespace SDF3Konfigurator.Views
 
             logging = true;
 
-            Device.StartTimer(TimeSpan.FromSeconds(1), (Func<bool>)(() =>
+            Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
                 try
                 {
@@ -71,7 +71,7 @@ namespace SDF3Konfigurator.Views
                     vstlogList.Add(log);
                 }
                 return logging; // True = Repeat again, False = Stop the timer
-            }));
+            });
         }
 
         bool Globals_packetRecived(byte[] data)
