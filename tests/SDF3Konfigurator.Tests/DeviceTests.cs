@@ -8,7 +8,7 @@ namespace SDF3Konfigurator.Tests
     public class DeviceTests
     {
         [Fact]
-        public void J7_SimpleConfigurationSendsReadsAndRestarts()
+        public void SimpleConfigurationSendsReadsAndRestarts()
         {
             var phone = new Phone();
             phone.Do("tap SDF3-0001", "menu", "tap Uproszczona konfiguracja", "back");
@@ -54,7 +54,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J17_DiagnosticModeListsAndCountsTheDevicesLog()
+        public void DiagnosticModeListsAndCountsTheDevicesLog()
         {
             var phone = new Phone();
             phone.OpenProfile();
@@ -71,7 +71,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J20_ConfigPageListsGroupsAndSavesAnEditedItem()
+        public void ConfigPageListsGroupsAndSavesAnEditedItem()
         {
             var phone = new Phone();
             phone.OpenProfile();

@@ -21,7 +21,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J8_CommunicationFormSaved_ProxyOnlyBehindItsPassword()
+        public void CommunicationFormSaved_ProxyOnlyBehindItsPassword()
         {
             var p = Open("Konfiguracja komunikacji");
             p.Do("pick internet_iface 2", "toggle network_monitor", "type refresh_time 30", "toggle ping_enable",
@@ -45,7 +45,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J9_EthernetValuesSavedByTheSwitchAtOnce_LeadingZerosDropped()
+        public void EthernetValuesSavedByTheSwitchAtOnce_LeadingZerosDropped()
         {
             var p = Open("Konfiguracja sieci ETH");
             p.Do("type address 192.168.001.090", "type netmask 255.255.000.000", "type gateway 10.0.0.1", "type firstDNS 9.9.9.9",
@@ -58,7 +58,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J10_WlanScanFillsSsid_SavedWithHex_EyeShowsPassword()
+        public void WlanScanFillsSsid_SavedWithHex_EyeShowsPassword()
         {
             var p = Open("Konfiguracja sieci WLAN", "--wifi", "Myjnia,2437", "--wifi", "Biuro,5180");
             p.User.Will("Tak", "Myjnia\t\t- 2,4GHz");
@@ -75,7 +75,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J11_ModemValuesSavedAndLoaded_NumbersKeepTheirLeadingZeros()
+        public void ModemValuesSavedAndLoaded_NumbersKeepTheirLeadingZeros()
         {
             var p = Open("Konfiguracja Modemu");
             p.Do("type user jan", "type password tajne", "type pinsim 0000", "type phone *99***1#", "type apn net.pl", "toggle active3g", "tap Zapisz");
@@ -86,7 +86,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J12_CoinDetectorSaved_ButtonsOpenTheirPages()
+        public void CoinDetectorSaved_ButtonsOpenTheirPages()
         {
             var p = Open("Konfiguracja wrzutników monet");
             p.Do("type timeout 45", "tap Zapisz", "toggle cdactive", "toggle impactive", "toggle aquarama_rs232_active");
@@ -100,7 +100,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J14_CcTalkPinSavedToItsItem_AllPinsOff_EqualIdentifiersWarned()
+        public void CcTalkPinSavedToItsItem_AllPinsOff_EqualIdentifiersWarned()
         {
             var p = Open("Konfiguracja wrzutników monet");
             p.Do("tap ccTalk", "pick pickcctalk 1");
@@ -117,7 +117,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J15_MdbIdentifierSwitchesFormat_PinSavedAndShownWithState_EqualIdentifiersWarned()
+        public void MdbIdentifierSwitchesFormat_PinSavedAndShownWithState_EqualIdentifiersWarned()
         {
             var p = Open("Konfiguracja wrzutników monet");
             p.Do("tap MDB", "pick pickmdb 1");
@@ -136,7 +136,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J21_SerialNumberPageSavesAndCloses()
+        public void SerialNumberPageSavesAndCloses()
         {
             var p = new Phone();
             p.Do("open SerialNumConfigPage");

@@ -6,7 +6,7 @@ namespace SDF3Konfigurator.Tests
     public class PagesTests
     {
         [Fact]
-        public void J13_ImpulseValuesOfChannelPortAndSlotSavedUnderTheirNames()
+        public void ImpulseValuesOfChannelPortAndSlotSavedUnderTheirNames()
         {
             var phone = new Phone();
             phone.OpenProfile();
@@ -24,7 +24,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J16_DeviceInfoFillsTaxLabels_FiscalSettingsSavedToProfile()
+        public void DeviceInfoFillsTaxLabels_FiscalSettingsSavedToProfile()
         {
             var phone = new Phone("--fiscal", "2300,800,500,0,10000,10100,10100,ABC123,2024-01-02");
             phone.OpenProfile();

@@ -6,7 +6,7 @@ namespace SDF3Konfigurator.Tests
     public class ProfilesTests
     {
         [Fact]
-        public void J3_ProfilesAreAddedWithFullConfigurationDeletedOnConfirmationAndOpened()
+        public void ProfilesAreAddedWithFullConfigurationDeletedOnConfirmationAndOpened()
         {
             var phone = new Phone();
             phone.User.Will((string)null); // back from the import list first: its tag prompt cancelled
@@ -34,7 +34,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J4_IdentifyReachesTheDeviceReconnectingFirst_NoDeviceGivesToast()
+        public void IdentifyReachesTheDeviceReconnectingFirst_NoDeviceGivesToast()
         {
             var phone = new Phone();
             phone.Do("tap SDF3-0001");
@@ -49,7 +49,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J19_BackOnAMainPageWarnsBeforeClosing()
+        public void BackOnAMainPageWarnsBeforeClosing()
         {
             var phone = new Phone();
             phone.Do("back");

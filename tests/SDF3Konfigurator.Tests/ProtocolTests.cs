@@ -15,7 +15,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J22_PacketArrivesWholeAndIsAcked_WrongCrcIsNakedAndNotDelivered()
+        public void PacketArrivesWholeAndIsAcked_WrongCrcIsNakedAndNotDelivered()
         {
             var wire = new List<byte>();
             var delivered = new List<byte[]>();

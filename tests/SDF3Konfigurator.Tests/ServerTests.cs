@@ -36,7 +36,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J5_ExportUploadsTheProfilesConfigurationEncrypted_ShortTagRefused()
+        public void ExportUploadsTheProfilesConfigurationEncrypted_ShortTagRefused()
         {
             var phone = new Phone();
             phone.Do("tap " + phone.Device.Name);
@@ -53,7 +53,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J6_ImportListsTagSearchesAndMakesProfiles_WrongPasswordRefused_DeleteOnServer()
+        public void ImportListsTagSearchesAndMakesProfiles_WrongPasswordRefused_DeleteOnServer()
         {
             var phone = new Phone();
             phone.Do("tap " + phone.Device.Name);
@@ -90,7 +90,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J18_UpdateCheckOffersNewerVersion_SaysNoneOrError_LinksOpen()
+        public void UpdateCheckOffersNewerVersion_SaysNoneOrError_LinksOpen()
         {
             var phone = new Phone();
             Directory.CreateDirectory(Path.Combine(phone.Data, "upd_storage"));

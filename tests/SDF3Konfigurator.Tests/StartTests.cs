@@ -6,7 +6,7 @@ namespace SDF3Konfigurator.Tests
     public class StartTests
     {
         [Fact]
-        public void J1_StartShowsDevicesAndCreatesDefaultProfileWithFullConfiguration()
+        public void StartShowsDevicesAndCreatesDefaultProfileWithFullConfiguration()
         {
             var phone = new Phone();
             Assert.Contains("== Urządzenia Bluetooth ==", phone.Screen);
@@ -17,7 +17,7 @@ namespace SDF3Konfigurator.Tests
         }
 
         [Fact]
-        public void J2_ChoosingADeviceConnectsAndOpensProfiles_OutOfReachGivesToast()
+        public void ChoosingADeviceConnectsAndOpensProfiles_OutOfReachGivesToast()
         {
             var phone = new Phone("--device", "SDF3-0001,00:80:E1:00:00:01", "--device", "SDF3-0002,00:80:E1:00:00:02,away");
             phone.Do("tap SDF3-0002");
